@@ -1,0 +1,33 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Threading;
+using Autodesk.AutoCAD.Interop;
+
+namespace AcadCombineDrawings
+{
+    public class CadClass
+    {
+        public static AcadApplication GetObject()
+        {
+            try
+            {
+                //init AutoCad
+                AcadApplication app;
+                object obj = new object();
+                Thread.Sleep(200);
+                Type type = Type.GetTypeFromProgID(string.Format("AutoCAD.Application.{0}", 18));
+                Thread.Sleep(500);
+                obj = Activator.CreateInstance(type);
+                Thread.Sleep(500);
+                app = (AcadApplication)obj;
+                app.Visible = true;
+                return app;
+            }
+            catch (System.Runtime.InteropServices.COMException e)
+            {
+                e.Data.Clear();
+                return null;
+            }
+        }
+    }
+}
