@@ -32,7 +32,16 @@ namespace AcadCombineDrawings
             try
             {
                 Thread.Sleep(200);
-                Type acadType = Type.GetTypeFromProgID(String.Format("AutoCAD.Application.{0}", 24));
+                Type acadType;
+                try
+                {
+                    acadType = Type.GetTypeFromProgID(String.Format("AutoCAD.Application.{0}", 24));
+                }
+                catch (NotImplementedException)
+                {
+                    // Mono不支持COM激活，改用互操作的应用程序类
+                    acadType = typeof(AcadApplication);
+                }
                 Thread.Sleep(100);
                 Object acadObject = Activator.CreateInstance(acadType);
                 Thread.Sleep(100);

@@ -15,7 +15,16 @@ namespace AcadCombineDrawings
                 AcadApplication app;
                 object obj = new object();
                 Thread.Sleep(200);
-                Type type = Type.GetTypeFromProgID(string.Format("AutoCAD.Application.{0}", 18));
+                Type type;
+                try
+                {
+                    type = Type.GetTypeFromProgID(string.Format("AutoCAD.Application.{0}", 18));
+                }
+                catch (NotImplementedException)
+                {
+                    //Mono has no COM activation: take the interop's application class
+                    type = typeof(AcadApplication);
+                }
                 Thread.Sleep(500);
                 obj = Activator.CreateInstance(type);
                 Thread.Sleep(500);
