@@ -53,7 +53,7 @@ namespace AcadCombineDrawings
         {
             var exist = false;
             var now = DateTime.Now;
-            var cfgfile = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\F3DAcadConfig.inf";
+            var cfgfile = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "F3DAcadConfig.inf");
             Console.WriteLine("Check if the drawing exists...");
 
             // 第二步:最长等待50分钟(文件没生成或50分钟未监控到文件,则退出)
@@ -101,11 +101,11 @@ namespace AcadCombineDrawings
                     //整理文件夹
                     foreach (var drawingPath in drawingPaths)
                     {
-                        if (!File.Exists(Path.GetDirectoryName(drawingPath) + "\\F3D_Drawings"))
+                        if (!File.Exists(Path.Combine(Path.GetDirectoryName(drawingPath), "F3D_Drawings")))
                         {
-                            Directory.CreateDirectory(Path.GetDirectoryName(drawingPath) + "\\F3D_Drawings");
+                            Directory.CreateDirectory(Path.Combine(Path.GetDirectoryName(drawingPath), "F3D_Drawings"));
                         }
-                        Directory.Move(drawingPath, Path.GetDirectoryName(drawingPath) + "\\F3D_Drawings\\" + Path.GetFileName(drawingPath));
+                        Directory.Move(drawingPath, Path.Combine(Path.GetDirectoryName(drawingPath), "F3D_Drawings", Path.GetFileName(drawingPath)));
                         File.Delete(Path.ChangeExtension(drawingPath, ".log"));
                     }
                 }
@@ -140,7 +140,7 @@ namespace AcadCombineDrawings
             try
             {
                 string node = "[MAIN]";
-                var INFFilePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\F3DAcadConfig.inf";
+                var INFFilePath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "F3DAcadConfig.inf");
                 if (!File.Exists(INFFilePath))
                 {
                     return 1;

@@ -61,7 +61,7 @@ namespace AcadCombineDrawings
         {
             DateTime curTime = DateTime.Now;
             
-            string confFile = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\F3DAcadConfig.inf";
+            string confFile = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "F3DAcadConfig.inf");
 
             Console.WriteLine("Check if the drawing exists...");
 
@@ -116,11 +116,11 @@ namespace AcadCombineDrawings
                     foreach (var path in drawingPaths)
                     {
                         //移动已经合并的图纸到子目录
-                        if (!File.Exists(Path.GetDirectoryName(path) + "\\F3D_Drawings"))
+                        if (!File.Exists(Path.Combine(Path.GetDirectoryName(path), "F3D_Drawings")))
                         {
-                            Directory.CreateDirectory(Path.GetDirectoryName(path) + "\\F3D_Drawings");
+                            Directory.CreateDirectory(Path.Combine(Path.GetDirectoryName(path), "F3D_Drawings"));
                         }
-                        Directory.Move(path, Path.GetDirectoryName(path) + "\\F3D_Drawings\\" + Path.GetFileName(path));
+                        Directory.Move(path, Path.Combine(Path.GetDirectoryName(path), "F3D_Drawings", Path.GetFileName(path)));
 
                         //删除日志文件
                         File.Delete(Path.ChangeExtension(path, ".log"));
@@ -164,7 +164,7 @@ namespace AcadCombineDrawings
             try
             {
                 string node = "[MAIN]";
-                string confFile = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\F3DAcadConfig.inf";
+                string confFile = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "F3DAcadConfig.inf");
 
                 //文件不存在，返回删除
                 if (!File.Exists(confFile))
