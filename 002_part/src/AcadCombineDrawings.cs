@@ -41,7 +41,7 @@ namespace AcadCombineDrawings
                     changeFilename = Path.Combine(Path.GetDirectoryName(srs.First()), string.Format("F3D_Drawings({0}).dwg", n++));
                 }
             }
-            var thread = new Thread(() => CallToChildThread(srs));
+            var thread = new Thread(() => CallToChildThread(srs, changeFilename));
             thread.Start();
         }
 
@@ -49,7 +49,7 @@ namespace AcadCombineDrawings
         /// 多线程效果为有:启动master线程,子线程监控文件读取并创建
         /// 可避免.net通过反射方式创建cad图纸中现存的bug
         /// </summary>
-        public static void CallToChildThread(string[] drawingPaths)
+        public static void CallToChildThread(string[] drawingPaths, string changeFilename)
         {
             var exist = false;
             var now = DateTime.Now;
@@ -80,12 +80,6 @@ namespace AcadCombineDrawings
 
             // 第三步: 重新绘图(追加绘图: 追加的文件不对,则不继续生成)
             Console.WriteLine("==========================Start====================");
-            var changeFilename = Path.Combine(Path.GetDirectoryName(drawingPaths.First()), "F3D_Drawings.dwg");
-            var n = 1;
-            while (File.Exists(changeFilename))
-            {
-                changeFilename = Path.Combine(Path.GetDirectoryName(drawingPaths.First()), string.Format("F3D_Drawings({0}).dwg", n++));
-            }
             if (Acad.CoalesceDrawings2(drawingPaths.ToArray(), changeFilename) == 0)
             {
                 if (File.Exists(cfgfile) && DelDrawing() == 1)

@@ -49,7 +49,7 @@ namespace AcadCombineDrawings
                 }
             }
 
-            Thread t = new Thread(delegate() { CallToChildThread(paths); });
+            Thread t = new Thread(delegate() { CallToChildThread(paths, newDrawing); });
 
             t.Start();
         }
@@ -57,7 +57,7 @@ namespace AcadCombineDrawings
         /// <summary>
         /// 调用的线程
         /// </summary>
-        public static void CallToChildThread(string[] drawingPaths)
+        public static void CallToChildThread(string[] drawingPaths, string newDrawing)
         {
             DateTime curTime = DateTime.Now;
             
@@ -92,12 +92,6 @@ namespace AcadCombineDrawings
             Console.WriteLine("The drawings are normal! Start Coalesce...");
 
             Console.WriteLine("==========================Start====================");
-
-            string newDrawing = Path.Combine(Path.GetDirectoryName(drawingPaths.First()), "F3D_Drawings.dwg");
-            for (int i = 1; File.Exists(newDrawing); ++i)
-            {
-                newDrawing = Path.Combine(Path.GetDirectoryName(drawingPaths.First()), string.Format("F3D_Drawings({0}).dwg", i));
-            }
 
             int retVal = Acad.CoalesceDrawings2(drawingPaths.ToArray(), newDrawing);
             if (retVal == 0)
