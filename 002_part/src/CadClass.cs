@@ -42,6 +42,9 @@ namespace AcadCombineDrawings
                     // Mono不支持COM激活，改用互操作的应用程序类
                     acadType = typeof(AcadApplication);
                 }
+                // 未注册该版本的AutoCAD
+                if (acadType == null)
+                    return null;
                 Thread.Sleep(100);
                 Object acadObject = Activator.CreateInstance(acadType);
                 Thread.Sleep(100);

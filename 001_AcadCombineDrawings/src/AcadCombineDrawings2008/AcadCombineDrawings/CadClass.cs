@@ -25,6 +25,8 @@ namespace AcadCombineDrawings
                     //Mono has no COM activation: take the interop's application class
                     type = typeof(AcadApplication);
                 }
+                //this AutoCAD version is not registered
+                if (type == null) return null;
                 Thread.Sleep(500);
                 obj = Activator.CreateInstance(type);
                 Thread.Sleep(500);
