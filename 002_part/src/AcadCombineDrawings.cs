@@ -15,33 +15,33 @@ namespace AcadCombineDrawings
         [STAThread]
         static void Main(string[] args)
         {
-            var changeFilename = "";
+            var newDrawing = "";
             if (args != null && args.Length > 1)
             {
-                changeFilename = args.Last();
-                var copysr = new string[args.Length - 1];
-                Array.Copy(args, copysr, copysr.Length);
-                args = copysr;
+                newDrawing = args.Last();
+                var files = new string[args.Length - 1];
+                Array.Copy(args, files, files.Length);
+                args = files;
             }
-            var srs = args;
-            if (srs == null || !srs.Any()) //说明是通过debug启动的
+            var paths = args;
+            if (paths == null || !paths.Any()) //说明是通过debug启动的
             {
                 // To show OpenFileDialog
-                srs = GetFiles();
-                if (srs == null)
+                paths = GetFiles();
+                if (paths == null)
                     return;
             }
 
-            if (string.IsNullOrEmpty(changeFilename))
+            if (string.IsNullOrEmpty(newDrawing))
             {
-                changeFilename = Path.Combine(Path.GetDirectoryName(srs.First()), "F3D_Drawings.dwg");
+                newDrawing = Path.Combine(Path.GetDirectoryName(paths.First()), "F3D_Drawings.dwg");
                 var n = 1;
-                while (File.Exists(changeFilename))
+                while (File.Exists(newDrawing))
                 {
-                    changeFilename = Path.Combine(Path.GetDirectoryName(srs.First()), string.Format("F3D_Drawings({0}).dwg", n++));
+                    newDrawing = Path.Combine(Path.GetDirectoryName(paths.First()), string.Format("F3D_Drawings({0}).dwg", n++));
                 }
             }
-            var thread = new Thread(() => CallToChildThread(srs, changeFilename));
+            var thread = new Thread(() => CallToChildThread(paths, newDrawing));
             thread.Start();
         }
 
@@ -49,9 +49,9 @@ namespace AcadCombineDrawings
         /// 多线程效果为有:启动master线程,子线程监控文件读取并创建
         /// 可避免.net通过反射方式创建cad图纸中现存的bug
         /// </summary>
-        public static void CallToChildThread(string[] drawingPaths, string changeFilename)
+        public static void CallToChildThread(string[] drawingPaths, string newDrawing)
         {
-            var exist = false;
+            var missing = false;
             var now = DateTime.Now;
             var cfgfile = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "F3DAcadConfig.inf");
             Console.WriteLine("Check if the drawing exists...");
@@ -59,12 +59,12 @@ namespace AcadCombineDrawings
             // 第二步:最长等待50分钟(文件没生成或50分钟未监控到文件,则退出)
             do
             {
-                exist = false;
+                missing = false;
                 foreach (var s in drawingPaths)
                 {
                     if (!File.Exists(s))
                     {
-                        exist = true;
+                        missing = true;
                         break;
                     }
                 }
@@ -74,13 +74,13 @@ namespace AcadCombineDrawings
                 {
                     throw new Exception("The program is abnormal!");
                 }
-            } while (exist);
+            } while (missing);
 
             Console.WriteLine("The drawings are normal! Start Coalesce...");
 
             // 第三步: 重新绘图(追加绘图: 追加的文件不对,则不继续生成)
             Console.WriteLine("==========================Start====================");
-            if (Acad.CoalesceDrawings2(drawingPaths.ToArray(), changeFilename) == 0)
+            if (Acad.CoalesceDrawings2(drawingPaths.ToArray(), newDrawing) == 0)
             {
                 if (File.Exists(cfgfile) && DelDrawing() == 1)
                 {
@@ -104,8 +104,8 @@ namespace AcadCombineDrawings
                     }
                 }
 
-                Console.WriteLine("The combined drawings are:" + changeFilename);
-                MessageBox.Show("The combined drawings are:" + changeFilename);
+                Console.WriteLine("The combined drawings are:" + newDrawing);
+                MessageBox.Show("The combined drawings are:" + newDrawing);
             }
             Console.WriteLine("==========================End!====================");
         }
@@ -141,8 +141,7 @@ namespace AcadCombineDrawings
                 }
                 var acadSetting = new AcadInfFile(INFFilePath);
                 string revalue = acadSetting.ReadNodeValue(node, item);
-                var msg = Convert.ToInt32(revalue);
-                return msg;  //1自动CAD后删除DWG文件,其他值则移入F3D_Drawings文件夹
+                return Convert.ToInt32(revalue);  //1自动CAD后删除DWG文件,其他值则移入F3D_Drawings文件夹
             }
             catch(System.FormatException e)
             {

@@ -65,16 +65,16 @@ namespace AcadCombineDrawings
 
             Console.WriteLine("Check if the drawing exists...");
 
-            bool IsExists = false;
+            bool missing = false;
             do
             {
-                IsExists = false; //只有返回false，退出循环体
+                missing = false; //只有返回false，退出循环体
                 foreach (var path in drawingPaths)
                 {
                     //文件不存在时继续等待
                     if (!File.Exists(path))
                     {
-                        IsExists = true;
+                        missing = true;
                         break;
                     }
                 }
@@ -87,7 +87,7 @@ namespace AcadCombineDrawings
                 if (interval.Hours > 0 || interval.Minutes > 50)
                     throw new Exception("The program is abnormal!");
             }
-            while (IsExists);
+            while (missing);
 
             Console.WriteLine("The drawings are normal! Start Coalesce...");
 
