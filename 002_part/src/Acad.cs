@@ -21,8 +21,8 @@ namespace AcadCombineDrawings
                 return -1;
 
             Console.WriteLine("Starting Atuo CAD...");
-            var _app = CadClass.GetObject();
-            if (_app == null)
+            var app = CadClass.GetObject();
+            if (app == null)
             {
                 Console.WriteLine("Calling Auto CAD failed!");
                 return -1;
@@ -32,7 +32,7 @@ namespace AcadCombineDrawings
 
             Console.WriteLine(string.Format("Processing drawing, a total of {0}...", paths.Length));
 
-            var doc = _app.Documents.Add("acadiso.dwt");
+            var doc = app.Documents.Add("acadiso.dwt");
             Thread.Sleep(200);
             doc.SendCommand("FILEDIA 0 ");
             Thread.Sleep(200);
@@ -58,7 +58,7 @@ namespace AcadCombineDrawings
         {
             get
             {
-                string codeBase = System.Reflection.Assembly.GetExecutingAssembly().CodeBase;
+                string codeBase = Assembly.GetExecutingAssembly().CodeBase;
                 UriBuilder uri = new UriBuilder(codeBase);
                 string path = Uri.UnescapeDataString(uri.Path);
                 return Path.GetDirectoryName(path);

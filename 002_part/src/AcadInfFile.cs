@@ -32,10 +32,10 @@ namespace AcadCombineDrawings
                     {
                         if (content.StartsWith("["))    // 另一个节点的开始，本节点结束
                             break;
-                        var vy = content.Split('=');
-                        if (vy.Length == 2 && vy[0].Trim().Equals(item, StringComparison.OrdinalIgnoreCase))
+                        var arrLine = content.Split('=');
+                        if (arrLine.Length == 2 && arrLine[0].Trim().Equals(item, StringComparison.OrdinalIgnoreCase))
                         {
-                            ret = vy[1];
+                            ret = arrLine[1];
                         }
                     }
                 }

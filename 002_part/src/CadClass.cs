@@ -48,9 +48,9 @@ namespace AcadCombineDrawings
                 Thread.Sleep(100);
                 Object acadObject = Activator.CreateInstance(acadType);
                 Thread.Sleep(100);
-				AcadApplication _cadApp = ((AcadApplication)acadObject);
-                _cadApp.Visible = true;
-                return _cadApp;
+				AcadApplication acadApp = (AcadApplication)acadObject;
+                acadApp.Visible = true;
+                return acadApp;
             }
             catch (COMException ex)
             {
